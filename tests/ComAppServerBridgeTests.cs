@@ -59,6 +59,13 @@ namespace AppServerBridge.Tests
             return (object[])rows;
         }
 
+        /// <summary>Records a program exit and returns the user of its row.</summary>
+        private object[] RecordExit(string program)
+        {
+            bridge.ActualizarSalidas(program);
+            return (object[])Assert.Single(Sql("SELECT user_code FROM program_exits WHERE program = ?", program));
+        }
+
         [Fact]
         public void ProgramLogin_ReturnsUserDataOrServerError()
         {
@@ -108,9 +115,7 @@ namespace AppServerBridge.Tests
             object dataOut;
             string error;
             Login("JPEREZ", "clave456", out dataOut, out error);
-            bridge.ActualizarSalidas("SALIDA-TEST");
-            object[] rows = Sql("SELECT user_code FROM program_exits WHERE program = ?", "SALIDA-TEST");
-            Assert.Equal(new object[] { "JPEREZ" }, (object[])Assert.Single(rows));
+            Assert.Equal(new object[] { "JPEREZ" }, RecordExit("SALIDA-TEST"));
         }
 
         [Fact]
@@ -212,9 +217,7 @@ namespace AppServerBridge.Tests
             RestartHost();
 
             Assert.Equal(3, Sql("SELECT id FROM employees WHERE id <= 3").Length);
-            bridge.ActualizarSalidas("RECONEXION");
-            object[] rows = Sql("SELECT user_code FROM program_exits WHERE program = ?", "RECONEXION");
-            Assert.Equal(new object[] { "JPEREZ" }, (object[])Assert.Single(rows));
+            Assert.Equal(new object[] { "JPEREZ" }, RecordExit("RECONEXION"));
         }
 
         [Fact]

@@ -91,13 +91,13 @@ namespace AppServerBridge
             }
             catch (TimeoutException timeOutEx)
             {
-                // TimeoutException is not a CommunicationException, so it needs its own
-                // reconnect-and-retry path.
+                // TimeoutException is not a CommunicationException. The server may already have
+                // applied the Delta, so it is not sent again: the channel is rebuilt for the next
+                // call and the timeout is reported with the inactivity message.
                 InicializaServer();
 
-                object output = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (null == output) return System.DBNull.Value;
-                return output;
+                COMException com = new COMException(timeOutEx.GetType().FullName + Message);
+                throw com;
             }
             catch (Exception ex)
             {
@@ -608,8 +608,10 @@ namespace AppServerBridge
         }
 
         /// <summary>
-        /// After a connection failure or timeout this reconnects, logs in again and resends the
-        /// same statement once. A second failure escapes from the catch block unwrapped.
+        /// After a connection failure this reconnects, logs in again and resends the same statement
+        /// once. A second failure escapes from the catch block unwrapped. After a timeout it
+        /// reconnects and logs in again but reports the timeout, as the server may already have
+        /// run the statement.
         /// </summary>
         public int EjecutarSQL(object pDataIN, out object pDataOUT, out string pStError)
         {
@@ -644,12 +646,8 @@ namespace AppServerBridge
             {
                 InicializaServer();
                 
-                object[] placeholder = (object[])pDataIN;
-                object[] outPlaceholder;
-                int intRes;
-                intRes = com.EjecutarSQL(placeholder, out outPlaceholder, out pStError);
-                pDataOUT = outPlaceholder;
-                return intRes;
+                COMException com = new COMException(timeOutEx.GetType().FullName + "  " + Message);
+                throw com;
             }
             catch (Exception ex)
             {

@@ -181,6 +181,13 @@ namespace AppServerBridge.Tests
             object[] errors = (object[])bridge.AS_ApplyUpdates("employees", delta, -1, out errorCount, ref owner);
             Assert.Contains("UNIQUE", (string)Assert.Single(errors));
             Assert.Equal(1, errorCount);
+
+            object dataOut;
+            string error;
+            Login("ADMIN", "admin123", out dataOut, out error);
+            RestartHost();
+            COMException ex = Assert.Throws<COMException>(() => bridge.AS_ApplyUpdates("employees", new object[] { new object[] { 11, "Otro", "EMP11" } }, -1, out errorCount, ref owner));
+            Assert.Contains("TimeoutException", ex.Message);
         }
 
         [Fact]
@@ -208,15 +215,17 @@ namespace AppServerBridge.Tests
             Assert.Throws<COMException>(() => bridge.BuscarFechaServidor());
         }
 
+        /// <summary>Under Mono the first call after the host drops the session times out.</summary>
         [Fact]
-        public void EjecutarSQL_AfterDroppedConnection_ReconnectsWithStoredLogin()
+        public void EjecutarSQL_AfterTimeout_ReportsItWithoutResendingAndReconnectsWithStoredLogin()
         {
             object dataOut;
             string error;
             Login("JPEREZ", "clave456", out dataOut, out error);
             RestartHost();
 
-            Assert.Equal(3, Sql("SELECT id FROM employees WHERE id <= 3").Length);
+            COMException ex = Assert.Throws<COMException>(() => bridge.EjecutarSQL(new object[] { "SELECT 1" }, out dataOut, out error));
+            Assert.Contains("TimeoutException", ex.Message);
             Assert.Equal(new object[] { "JPEREZ" }, RecordExit("RECONEXION"));
         }
 

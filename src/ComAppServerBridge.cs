@@ -40,12 +40,13 @@ namespace AppServerBridge
         /// <summary>
         /// Rebuilds the channel from the stored endpoint values and replays the last login.
         /// ProgramLogin must have run once before this, or a null payload is sent. A login result
-        /// of 1 is raised as a COMException with the server's error text.
+        /// of 1, or a connection or timeout error (0 with p_data_out set to 0), is raised as a
+        /// COMException with the error text.
         /// </summary>
         private void InicializaServer()
         {
             Set_Appserver(g_valueA, g_valueB);
-            if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
+            if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1 || g_data_out is int)
             { throw new COMException(g_Txterror); }
         }
 

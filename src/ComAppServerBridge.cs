@@ -28,8 +28,8 @@ namespace AppServerBridge
         private object g_data_in ;
         private object g_data_out ;
         private string g_Txterror ;
-        private string g_valueA;
-        private string g_valueB;
+        private string g_hostPort;
+        private string g_serviceName;
         /// <summary>
         /// Text appended to timeout and connection errors. It asks the user to enter again after a
         /// period of inactivity.
@@ -45,7 +45,7 @@ namespace AppServerBridge
         /// </summary>
         private void InicializaServer()
         {
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_hostPort, g_serviceName);
             if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1 || g_data_out is int)
             { throw new COMException(g_Txterror); }
         }
@@ -54,11 +54,11 @@ namespace AppServerBridge
         /// The values are stored before the channel is built so InicializaServer can rebuild it
         /// later. Any previous channel is replaced without being closed.
         /// </summary>
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string hostPort, string serviceName)
         {
-            this.g_valueA = valueA;
-            this.g_valueB = valueB;
-            com = new KactusDiscovery.ServiceWrapper<IAppServiceWcf>( valueA, valueB).Channel;
+            this.g_hostPort = hostPort;
+            this.g_serviceName = serviceName;
+            com = new KactusDiscovery.ServiceWrapper<IAppServiceWcf>( hostPort, serviceName).Channel;
         }
         
         /// <summary>

@@ -12,7 +12,7 @@ namespace AppServerBridge
     [Guid("3D6FE62A-5649-4B00-B281-A8D8984E827C"), ComVisible(true)]
     public interface IAppServerBridge
     {
-        void Set_Appserver(string valueA, string valueB);
+        void Set_Appserver(string hostPort, string serviceName);
 
         /// <summary>
         /// Returns the server's result code, where 1 means the login failed. Connection errors

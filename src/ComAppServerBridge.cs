@@ -115,21 +115,21 @@ namespace AppServerBridge
             // sent as { "" }.
             if (Params is System.DBNull) Params = "";
 
-            object[] placeholder;
+            object[] dataArray;
             // The service expects object[]. A scalar is wrapped, so Params = 5 is sent as { 5 },
             // while an array is passed through unchanged.
             if (Params is object[] && !(Params is System.DBNull))
-                placeholder = (object[])Params;
+                dataArray = (object[])Params;
             else
             {
-                placeholder = new object[1];
-                placeholder[0] = (object)Params;
+                dataArray = new object[1];
+                dataArray[0] = (object)Params;
             }
 
             try
             {
-                object ret =  com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref placeholder, ref OwnerData);
-                // The ref value returned by the service stays in placeholder. The caller always
+                object ret =  com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref dataArray, ref OwnerData);
+                // The ref value returned by the service stays in dataArray. The caller always
                 // gets "" back in Params, never the server's parameters.
                 Params = "";
                 return ret;
@@ -143,7 +143,7 @@ namespace AppServerBridge
             {
                 InicializaServer();
                 
-                object ret = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref placeholder, ref OwnerData);
+                object ret = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref dataArray, ref OwnerData);
                 Params = "";
                 return ret;
             }
@@ -151,7 +151,7 @@ namespace AppServerBridge
             {
                 InicializaServer();
 
-                object ret = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref placeholder, ref OwnerData);
+                object ret = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref dataArray, ref OwnerData);
                 Params = "";
                 return ret;
             }
@@ -171,18 +171,18 @@ namespace AppServerBridge
         /// </summary>
         public object AS_DataRequest(string ProviderName, object Data)
         {
-            object[] placeholder;
+            object[] dataArray;
             if (!(Data is System.DBNull))
-                placeholder = (object[])Data;
+                dataArray = (object[])Data;
             else
             {
-                placeholder = new object[1];
-                placeholder[0] = "";
+                dataArray = new object[1];
+                dataArray[0] = "";
             }
            
             try
             {
-                return com.AS_DataRequest(ProviderName, placeholder);
+                return com.AS_DataRequest(ProviderName, dataArray);
             }
             catch (FaultException faultEx)
             {
@@ -194,7 +194,7 @@ namespace AppServerBridge
                 // Only a dropped connection is retried here. A timeout is reported to the user
                 // with the inactivity message.
                 InicializaServer();
-                return com.AS_DataRequest(ProviderName, placeholder);
+                return com.AS_DataRequest(ProviderName, dataArray);
             }
             catch (TimeoutException timeOutEx)
             {
@@ -373,11 +373,11 @@ namespace AppServerBridge
                 g_data_in = p_data_in;
                 // The payload must be an object[]; anything else throws InvalidCastException,
                 // which is raised as a COMException without the type name.
-                object[] placeholder = (object[])p_data_in;
-                object[] outPlaceholder;
+                object[] dataArray = (object[])p_data_in;
+                object[] outDataArray;
                 int intRes;
-                intRes = com.ProgramLogin(placeholder, out outPlaceholder, out p_txtError);
-                p_data_out = outPlaceholder;
+                intRes = com.ProgramLogin(dataArray, out outDataArray, out p_txtError);
+                p_data_out = outDataArray;
                 return intRes;
             }
             catch (FaultException faultEx)
@@ -411,21 +411,21 @@ namespace AppServerBridge
         /// </summary>
         public int Generic(object pDataIN, out object pDataOUT)
         {
-            object[] placeholder;
+            object[] dataArray;
             if (pDataIN is System.DBNull)
             {
-                placeholder = new object[1];
-                placeholder[0] = "";
+                dataArray = new object[1];
+                dataArray[0] = "";
             }
             else
-                placeholder = (object[])pDataIN;
+                dataArray = (object[])pDataIN;
             
             try
             {
-                object[] outPlaceholder;
+                object[] outDataArray;
                 int intRes;
-                intRes = com.Generic(placeholder, out outPlaceholder);
-                pDataOUT = outPlaceholder;
+                intRes = com.Generic(dataArray, out outDataArray);
+                pDataOUT = outDataArray;
                 return intRes;
             }
             catch (FaultException faultEx)
@@ -520,10 +520,10 @@ namespace AppServerBridge
         {
             try
             {
-                object[] placeholder = (object[])pArrPrograma;
-                object[] outPlaceholder;
-                com.BuscarPathProgramaArreglo(placeholder, pStParams, pStTipUsua, pStCodUsua, out outPlaceholder);
-                pDataOUT = outPlaceholder;
+                object[] dataArray = (object[])pArrPrograma;
+                object[] outDataArray;
+                com.BuscarPathProgramaArreglo(dataArray, pStParams, pStTipUsua, pStCodUsua, out outDataArray);
+                pDataOUT = outDataArray;
             }
             catch (FaultException faultEx)
             {
@@ -552,8 +552,8 @@ namespace AppServerBridge
 
             try
             {
-                object[] placeholder = (object[])pDataIN;
-                int intRes = com.GenerarRMT(placeholder);
+                object[] dataArray = (object[])pDataIN;
+                int intRes = com.GenerarRMT(dataArray);
                 return intRes;
             }
             catch (FaultException faultEx)
@@ -583,8 +583,8 @@ namespace AppServerBridge
 
             try
             {
-                object[] placeholder = (object[])pDataIN;
-                com.AsignaEmpresa(placeholder);
+                object[] dataArray = (object[])pDataIN;
+                com.AsignaEmpresa(dataArray);
             }
             catch (FaultException faultEx)
             {
@@ -618,11 +618,11 @@ namespace AppServerBridge
         {
             try
             {
-                object[] placeholder = (object[])pDataIN;
-                object[] outPlaceholder;
+                object[] dataArray = (object[])pDataIN;
+                object[] outDataArray;
                 int intRes;
-                intRes = com.EjecutarSQL(placeholder, out outPlaceholder, out pStError);
-                pDataOUT = outPlaceholder;
+                intRes = com.EjecutarSQL(dataArray, out outDataArray, out pStError);
+                pDataOUT = outDataArray;
                 return intRes;
             }
             catch (FaultException faultEx)
@@ -636,11 +636,11 @@ namespace AppServerBridge
 
                 // The cast is repeated because the variable from the try block is out of scope
                 // here.
-                object[] placeholder = (object[])pDataIN;
-                object[] outPlaceholder;
+                object[] dataArray = (object[])pDataIN;
+                object[] outDataArray;
                 int intRes;
-                intRes = com.EjecutarSQL(placeholder, out outPlaceholder, out pStError);
-                pDataOUT = outPlaceholder;
+                intRes = com.EjecutarSQL(dataArray, out outDataArray, out pStError);
+                pDataOUT = outDataArray;
                 return intRes;
             }
             catch (TimeoutException timeOutEx)

@@ -118,12 +118,12 @@ namespace AppServerBridge
             object[] dataArray;
             // The service expects object[]. A scalar is wrapped, so Params = 5 is sent as { 5 },
             // while an array is passed through unchanged.
-            if (Params is object[] && !(Params is System.DBNull))
+            if (Params is object[])
                 dataArray = (object[])Params;
             else
             {
                 dataArray = new object[1];
-                dataArray[0] = (object)Params;
+                dataArray[0] = Params;
             }
 
             try
@@ -553,8 +553,7 @@ namespace AppServerBridge
             try
             {
                 object[] dataArray = (object[])pDataIN;
-                int intRes = com.GenerarRMT(dataArray);
-                return intRes;
+                return com.GenerarRMT(dataArray);
             }
             catch (FaultException faultEx)
             {

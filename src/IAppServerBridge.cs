@@ -44,8 +44,8 @@ namespace AppServerBridge
         int GenerarRMT(object pDataIN);
         void AsignaEmpresa(object pDataIN);
         /// <summary>
-        /// The only method on this interface that reconnects and retries once on connection loss or
-        /// timeout.
+        /// The only method on this interface that reconnects, after a connection loss or a timeout.
+        /// It sends the statement again only after a connection loss.
         /// </summary>
         int EjecutarSQL(object pDataIN, out object pDataOUT, out string pStError);
     }
